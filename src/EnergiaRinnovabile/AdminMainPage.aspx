@@ -1,0 +1,5 @@
+<%@ Page Title="Amministratore" Language="C#" MasterPageFile="~/Site.master" %>
+
+<asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
+    Benvenuto <%: User.Identity.Name %>
+</asp:Content>
