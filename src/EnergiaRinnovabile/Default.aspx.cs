@@ -56,7 +56,7 @@ namespace SUAP
 
                 string strIDUtente = string.Empty;
                 string strNomeUtente = string.Empty;
-                string strEmailUtente2 = string.Empty;
+                string strEmailUtente = string.Empty;
                 string strTipoUtente = string.Empty;
                 if (myReader.HasRows)
                 {
@@ -64,14 +64,14 @@ namespace SUAP
                     {
                         strIDUtente = myReader[0].ToString();//id_utente
                         strNomeUtente = myReader[1].ToString();//nome_utente
-                        strEmailUtente2 = myReader[3].ToString();//email
+                        strEmailUtente = myReader[3].ToString();//email
                         strTipoUtente = myReader[4].ToString();//tipo_utente
                     }
                     myReader.Close();
                     cmd.Dispose();
 
 
-                    SUAP.Library.Security.UserObj objUtente = new SUAP.Library.Security.UserObj(Convert.ToInt32(strIDUtente), strNomeUtente.ToString().Replace("'", ""), strEmailUtente2.ToString().Replace("'", ""), Convert.ToInt32(strTipoUtente));
+                    SUAP.Library.Security.UserObj objUtente = new SUAP.Library.Security.UserObj(Convert.ToInt32(strIDUtente), strNomeUtente.Replace("'", ""), strEmailUtente.Replace("'", ""), Convert.ToInt32(strTipoUtente));
                     System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
                     string userData = serializer.Serialize(objUtente);
 
@@ -93,7 +93,7 @@ namespace SUAP
             {
                 ((HtmlGenericControl)(Master.FindControl("errorDiv"))).Visible = true;
                 ((HtmlGenericControl)(Master.FindControl("successDiv"))).Visible = false;
-                ((Label)(Master.FindControl("lblError"))).Text = _e.Message; ;
+                ((Label)(Master.FindControl("lblError"))).Text = _e.Message;
             }
             finally
             {
