@@ -135,11 +135,9 @@ namespace SUAP
                 System.Text.StringBuilder s = new System.Text.StringBuilder();
                 foreach (byte b in bs)
                 {
-                    s.Append(b.ToString("x2").ToLower());
+                    s.Append(b.ToString("x2"));
                 }
-                string encPass = s.ToString();
-
-                return encPass;
+                return s.ToString();
             }
             catch (Exception ex)
             {
